@@ -28,7 +28,9 @@ public class RulerMarkControl : MonoBehaviour
 
 	void Start()
 	{
-		
+		SpriteLayerInputManager.Instance.OnTouchDown += OnDown;
+		SpriteLayerInputManager.Instance.OnTouchMove += OnMove;
+		SpriteLayerInputManager.Instance.OnTouchUp += OnUp;
 	}
 
 	public void StartWork(){

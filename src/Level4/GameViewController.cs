@@ -113,6 +113,7 @@ namespace Level4
         protected override void PreLoadComplete()
         {
             base.PreLoadComplete();
+            ShowMainArmature();
         }
 
         /// <summary>
@@ -592,7 +593,8 @@ namespace Level4
         {
             LevelPageManager.Instance.uiController.HidePlate();
             yield return new WaitForSeconds(1f);
-            OnGameDone();
+            finishStory.OnStoryEnd += OnGameDone;
+            finishStory.StartStory();
         }
 
         public void OnGameDone()

@@ -104,11 +104,10 @@ namespace Level4
 
         protected override IEnumerator StartDialogue()
         {
-            // With no data, SkipAll runs but the method carries on, and _datas[0] below then
-            // throws.
             if (_datas.Count == 0)
             {
                 SkipAll();
+                yield break;
             }
             yield return new WaitForSeconds(0.3f);
 

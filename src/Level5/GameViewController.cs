@@ -474,8 +474,10 @@ namespace Level5
             //set tool not drag able
             tool.SetDragEnable(false);
             tool.transform.DOScale(Vector3.zero, 0.5f);
-            // The tool shrinks to zero while it jumps, so it vanishes on landing. The particle
-            // uses _diaperSlot, which is still null if the wash or diaper step has not run.
+            // The tool shrinks to zero while it jumps, so it vanishes on landing. _diaperSlot is
+            // looked up here when the wash or diaper step has not run yet.
+            if(_diaperSlot == null)
+                _diaperSlot = ((Bone2D.Slot)mainArmature.transform.Find("slots/diapers").GetComponent<Bone2D.Slot>());
             tool.transform.DOJump(target.position, 1f, 1, 0.5f).OnComplete(()=>{
                 mainArmature.PlayAnimation("8standby_with_clothes", 0.1f);
                 LevelPageManager.Instance.quanpingsmallParticle.transform.position = _diaperSlot.transform.position;
@@ -540,7 +542,8 @@ namespace Level5
             yield return new WaitForSeconds(0.3f);
             mainArmature.PlayAnimation("9happy_with_clothes2");
             yield return new WaitForSeconds(1.5f);
-            OnGameDone();
+            finishStory.OnStoryEnd += OnGameDone;
+            finishStory.StartStory();
         }
 
         public void OnGameDone()

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class HandleTarget : MonoBehaviour
+{
+	public int userInteger;
+	public float userFloat;
+}

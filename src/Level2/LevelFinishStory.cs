@@ -1,0 +1,6 @@
+namespace Level2
+{
+	public class LevelFinishStory : LevelStoryBase
+	{
+	}
+}

@@ -1,0 +1,6 @@
+namespace Level3
+{
+	public class LevelFinishStory : LevelStoryBase
+	{
+	}
+}

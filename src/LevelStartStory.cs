@@ -1,0 +1,8 @@
+public class LevelStartStory : LevelStoryBase
+{
+	public override void StartStory()
+	{
+		base.StartStory();
+		StartCoroutine(StartDialogue());
+	}
+}

@@ -1,0 +1,9 @@
+using UnityEngine.SceneManagement;
+
+public static class Loading
+{
+	public static void Create(string sceneName)
+	{
+		SceneManager.LoadScene(sceneName);
+	}
+}

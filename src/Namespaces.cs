@@ -1,0 +1,2 @@
+namespace Io.AutoGen { }
+namespace Crosstales { }

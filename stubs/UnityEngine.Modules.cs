@@ -211,7 +211,7 @@ namespace UnityEngine.SceneManagement
 			_active = _pending;
 			_pending = null;
 			foreach (GameObject root in Engine._roots.Where(g => !g._dontDestroy).ToList()) Engine.DestroyNow(root);
-			if (_builders.TryGetValue(_active, out Action build)) build();
+			if (_builders.TryGetValue(_active, out Action build)) Engine.Load(build);
 		}
 
 		internal static void Reset() { _active = ""; _pending = null; }

@@ -129,7 +129,9 @@ namespace UnityEngine
 		public static void DontDestroyOnLoad(Object o) => Engine.Root(o as GameObject ?? ((Component)o).gameObject)._dontDestroy = true;
 		public static T Instantiate<T>(T original) where T : Object => Instantiate(original, null);
 		public static T Instantiate<T>(T original, Transform parent) where T : Object => Engine.Instantiate(original, parent);
-		public static T FindObjectOfType<T>() where T : Object => Engine.SceneObjects().SelectMany(g => g._components).OfType<T>().FirstOrDefault();
+		public static T FindObjectOfType<T>() where T : Object => FindObjectsOfType<T>().FirstOrDefault();
+		public static T[] FindObjectsOfType<T>() where T : Object =>
+			Engine.SceneObjects().Where(g => g.activeInHierarchy).SelectMany(g => g._components).OfType<T>().ToArray();
 	}
 
 	public sealed class GameObject : Object
@@ -170,7 +172,7 @@ namespace UnityEngine
 			var c = (Component)Activator.CreateInstance(type);
 			c._gameObject = this;
 			_components.Add(c);
-			if (activeInHierarchy) Engine.Awake(c);
+			if (activeInHierarchy && !Engine._loading) Engine.Awake(c);
 			return c;
 		}
 
@@ -392,6 +394,7 @@ namespace UnityEngine
 		internal static List<GameObject> _roots = new List<GameObject>();
 		internal static List<Coroutine> _coroutines = new List<Coroutine>();
 		internal static List<Object> _destroyQueue = new List<Object>();
+		internal static bool _loading;
 		static Dictionary<(Type, string, int), MethodInfo> _methods = new Dictionary<(Type, string, int), MethodInfo>();
 
 		internal static void Attach(GameObject go, Transform t)
@@ -451,7 +454,7 @@ namespace UnityEngine
 		internal static void ActiveChanged(GameObject go, bool wasActive)
 		{
 			bool now = go.activeInHierarchy;
-			if (now == wasActive) return;
+			if (now == wasActive || _loading) return;
 			foreach (GameObject g in Tree(go).Where(g => g._activeSelf).ToList())
 				foreach (Behaviour b in g._components.OfType<Behaviour>().ToList())
 				{
@@ -459,6 +462,17 @@ namespace UnityEngine
 					else if (b._awoken && b.enabled) Call(b, now ? "OnEnable" : "OnDisable");
 					if (!now) _coroutines.ForEach(c => { if (c._owner == b) c._done = true; });
 				}
+		}
+
+		// As a scene loads, every object is made first and woken after, so Awake finds the whole scene.
+		internal static void Load(Action build)
+		{
+			_loading = true;
+			try { build(); }
+			finally { _loading = false; }
+			foreach (GameObject g in SceneObjects().Where(g => g.activeInHierarchy).ToList())
+				foreach (Behaviour b in g._components.OfType<Behaviour>().ToList())
+					if (g.activeInHierarchy) Awake(b);
 		}
 
 		internal static void Frame()

@@ -33,7 +33,7 @@ public static class Player
 		foreach (BasePopUp popup in _popups.Where(p => !popups.Contains(p)).ToList())
 		{
 			_popups.Remove(popup);
-			Print("  popup closed");
+			Print("  popup closed: " + popup.name.Replace("(Clone)", ""));
 		}
 		GameObject particle = GameObject.Find("leveldone");
 		bool levelDone = particle != null && particle.GetComponent<ParticleSystem>().isPlaying;
@@ -115,7 +115,7 @@ public static class Player
 	// Waits for the current plate to settle so its tools can be reached.
 	public static UIToolCompleteCheck Tool(List<UIToolCompleteCheck> tools, int index)
 	{
-		Until(() => Math.Abs(((RectTransform)tools[index].transform.parent).anchoredPosition.y - Scene.ui.plateShowY) < 1, "plate of " + tools[index].name);
+		Until(() => ((RectTransform)tools[index].transform.parent).anchoredPosition.y == Scene.ui.plateShowY, "plate of " + tools[index].name);
 		return tools[index];
 	}
 

@@ -9,9 +9,9 @@ public static class Program
 	public static readonly Dictionary<string, (Action build, Action play)> levels = new Dictionary<string, (Action, Action)>
 	{
 		["Level2"] = (Level2Scene.Build, Level2Scene.Play),
-//		["Level3"] = (Level3Scene.Build, Level3Scene.Play),
-//		["Level4"] = (Level4Scene.Build, Level4Scene.Play),
-//		["Level5"] = (Level5Scene.Build, Level5Scene.Play),
+		["Level3"] = (Level3Scene.Build, Level3Scene.Play),
+		["Level4"] = (Level4Scene.Build, Level4Scene.Play),
+		["Level5"] = (Level5Scene.Build, Level5Scene.Play),
 	};
 
 	public static void Start()

@@ -65,24 +65,6 @@ public static class Level2Scene
 		view.finishStory = Story<LevelFinishStory>("FinishStory", gameView.transform, null);
 	}
 
-	static Transform Find(string name) => GameObject.Find(name).transform;
-
-	static void Choose(int bar, int option)
-	{
-		Player.Until(() => ui.secondBars[bar].activeSelf, "the second bar");
-		Player.Tap(ui.secondBars[bar].transform.GetChild(option));
-		Player.Tap(ui.secondBars[bar].transform.Find("Confirm"));
-	}
-
-	static void TapEach(Transform target, int taps, float pause)
-	{
-		for (int i = 0; i < taps; i++)
-		{
-			Player.Wait(pause);
-			Player.Tap(target);
-		}
-	}
-
 	public static void Play()
 	{
 		var view = LevelPageManager.Instance.gameViewController;
@@ -90,37 +72,37 @@ public static class Level2Scene
 		Player.ReadStory();
 
 		Player.Print("  (the pulse tool is tried before its turn: it stays on its plate)");
-		Player.DragTool(Player.Tool(tools, 1), Find("PulseTarget"));
-		Player.DragTool(tools[0], Find("NippleTarget"));
-		Choose(0, 1);
+		Player.DragTool(Player.Tool(tools, 1), Player.Find("PulseTarget"));
+		Player.DragTool(tools[0], Player.Find("NippleTarget"));
+		Player.Choose(0, 1);
 		Player.Until(() => tools[0].Complete, "the pacifier");
 
-		Player.DragTool(tools[1], Find("PulseTarget"));
+		Player.DragTool(tools[1], Player.Find("PulseTarget"));
 		Player.Wait(1);
-		TapEach(Find("PulseArmature"), 4, 0.2f);
+		Player.TapEach(Player.Find("PulseArmature"), 4, 0.2f);
 		Player.Until(() => tools[1].Complete, "the pulse");
 
-		Player.DragTool(tools[2], 2f, Find("WipeTarget"));
+		Player.DragTool(tools[2], 2f, Player.Find("WipeTarget"));
 		Player.Until(() => tools[2].Complete, "the wipe");
 
-		Player.DragTool(Player.Tool(tools, 3), Find("NeedleTarget"));
+		Player.DragTool(Player.Tool(tools, 3), Player.Find("NeedleTarget"));
 		Player.Until(() => tools[3].Complete, "the needle");
-		Player.DragTool(tools[4], Find("DripTarget"));
+		Player.DragTool(tools[4], Player.Find("DripTarget"));
 		Player.Until(() => tools[4].Complete, "the drip");
 
-		Player.DragTool(tools[5], Find("BottleTarget"));
+		Player.DragTool(tools[5], Player.Find("BottleTarget"));
 		Player.Wait(2);
-		TapEach(tools[5].transform, 5, 1.2f);
+		Player.TapEach(tools[5].transform, 5, 1.2f);
 		Player.Until(() => view.injectTarget.activeSelf, "the filled syringe");
 		Player.Wait(1);
-		Player.DragTool(tools[5], Find("InjectTarget"));
+		Player.DragTool(tools[5], Player.Find("InjectTarget"));
 		Player.Wait(1.2f);
-		TapEach(tools[5].transform, 5, 1.2f);
+		Player.TapEach(tools[5].transform, 5, 1.2f);
 		Player.Until(() => tools[5].Complete, "the injection", 60);
 
-		Player.DragTool(Player.Tool(tools, 6), 2f, Find("WipeTarget2"));
+		Player.DragTool(Player.Tool(tools, 6), 2f, Player.Find("WipeTarget2"));
 		Player.Until(() => tools[6].Complete, "the second wipe");
-		Player.DragTool(tools[7], Find("BandageTarget"));
-		Choose(1, 1);
+		Player.DragTool(tools[7], Player.Find("BandageTarget"));
+		Player.Choose(1, 1);
 	}
 }

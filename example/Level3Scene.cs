@@ -76,55 +76,44 @@ public static class Level3Scene
 		view.finishStory = Story<LevelFinishStory>("FinishStory", gameView.transform, null);
 	}
 
-	static Transform Find(string name) => GameObject.Find(name).transform;
-
-	static void TapEach(Transform target, int taps, float pause)
-	{
-		for (int i = 0; i < taps; i++)
-		{
-			Player.Wait(pause);
-			Player.Tap(target);
-		}
-	}
-
 	public static void Play()
 	{
 		var view = LevelPageManager.Instance.gameViewController;
 		var tools = view.tools;
 		Player.ReadStory();
 
-		Player.DragTool(Player.Tool(tools, 0), Find("PulseTarget"));
+		Player.DragTool(Player.Tool(tools, 0), Player.Find("PulseTarget"));
 		Player.Wait(0.5f);
-		TapEach(Find("BALL1"), 4, 1.3f);
+		Player.TapEach(Player.Find("BALL1"), 4, 1.3f);
 		Player.Until(() => tools[0].Complete, "the pulse");
 
 		Player.Print("  (the stethoscope is dropped off the heart: it goes back to its plate)");
-		Player.DragTool(tools[1], Find("Microscope"));
+		Player.DragTool(tools[1], Player.Find("Microscope"));
 		Player.Wait(1);
-		Player.DragTool(tools[1], Find("HeartTarget"));
+		Player.DragTool(tools[1], Player.Find("HeartTarget"));
 		Player.Until(() => tools[1].Complete, "the stethoscope");
 
-		Player.DragTool(tools[2], Find("BandageTarget"));
-		TapEach(Find("BandageArmature"), 4, 0.8f);
+		Player.DragTool(tools[2], Player.Find("BandageTarget"));
+		Player.TapEach(Player.Find("BandageArmature"), 4, 0.8f);
 		Player.Until(() => tools[2].Complete, "the bandage");
 
-		Player.DragTool(Player.Tool(tools, 3), 2f, Find("WipeTarget"));
+		Player.DragTool(Player.Tool(tools, 3), 2f, Player.Find("WipeTarget"));
 		Player.Until(() => tools[3].Complete, "the wipe");
-		Player.DragTool(tools[4], Find("BloodBagTarget"));
+		Player.DragTool(tools[4], Player.Find("BloodBagTarget"));
 		Player.Until(() => tools[4].Complete, "the blood bag");
-		Player.DragTool(tools[5], Find("InjectionTarget"));
-		TapEach(Find("InjectionTouch"), 1, 0.5f);
+		Player.DragTool(tools[5], Player.Find("InjectionTarget"));
+		Player.TapEach(Player.Find("InjectionTouch"), 1, 0.5f);
 		Player.Until(() => view.finishBlood.activeSelf, "the finish blood", 60);
 		Player.Print("  finish blood shown");
 
-		Player.DragTool(Find("BloodInjector"), Find("FinishBloodBag"));
+		Player.DragTool(Player.Find("BloodInjector"), Player.Find("FinishBloodBag"));
 		Player.Wait(1);
-		TapEach(Find("BloodInjector"), 5, 1.2f);
+		Player.TapEach(Player.Find("BloodInjector"), 5, 1.2f);
 		Player.Wait(2);
-		TapEach(Find("BloodInjector"), 5, 1.2f);
+		Player.TapEach(Player.Find("BloodInjector"), 5, 1.2f);
 		Player.Until(() => view.bloodGlassTool.GetComponent<UIToolCompleteCheck>().touchEnable, "the blood glass");
 		Player.Print("  blood drawn into the glass");
-		Player.DragTool(view.bloodGlassTool, Find("Microscope"));
+		Player.DragTool(view.bloodGlassTool, Player.Find("Microscope"));
 		Player.Until(() => Object.FindObjectOfType<FindBloodGame>() != null, "the blood-cell game");
 		Player.Wait(1);
 		foreach (Button cell in Object.FindObjectOfType<FindBloodGame>().cellsParent.GetComponentsInChildren<Button>())

@@ -129,13 +129,11 @@ public static class Level4Scene
 		return (RectTransform)tool.transform;
 	}
 
-	static Transform Find(string name) => GameObject.Find(name).transform;
-
 	static Transform Shown(string name)
 	{
 		Player.Until(() => GameObject.Find(name) != null, name);
 		Player.Wait(0.6f);
-		return Find(name);
+		return Player.Find(name);
 	}
 
 	// Holds the thing and moves the finger a little each frame, watching it, until it is where it should be.
@@ -161,29 +159,29 @@ public static class Level4Scene
 		Player.Tap(Shown("Buckle"));
 
 		Player.Tap(Player.Tool(tools, 0));
-		Player.DragTool(Shown("Spoon"), Find("PowderTarget"));
-		Player.DragTool(Shown("Thermos"), Find("BottleTarget"));
+		Player.DragTool(Shown("Spoon"), Player.Find("PowderTarget"));
+		Player.DragTool(Shown("Thermos"), Player.Find("BottleTarget"));
 		Player.Until(() => !tools[0].clickTool, "the milk");
 		Player.Wait(0.5f);
-		Player.DragTool(tools[0], Find("MouthTarget"));
+		Player.DragTool(tools[0], Player.Find("MouthTarget"));
 		Player.Until(() => tools[0].Complete, "the feeding", 60);
 
 		Player.Tap(tools[1]);
 		foreach (string tool in new[] { "Scraper", "Knife", "Stirrer" })
-			Player.DragTool(Shown(tool), Find("PotatoArmature"));
+			Player.DragTool(Shown(tool), Player.Find("PotatoArmature"));
 		Player.Until(() => view.potatoSpoonTool.gameObject.activeSelf, "the potato spoon");
-		Player.DragTool(view.potatoSpoonTool, 1.5f, Find("PotatoSpoonBowlTarget"), view.potatoSpoonMouthTarget);
+		Player.DragTool(view.potatoSpoonTool, 1.5f, Player.Find("PotatoSpoonBowlTarget"), view.potatoSpoonMouthTarget);
 		Player.Until(() => tools[1].Complete, "the potato", 60);
 
-		Player.DragTool(tools[2], Find("DiaperTarget"));
+		Player.DragTool(tools[2], Player.Find("DiaperTarget"));
 		Transform done = Shown("DoneButton");
-		Transform sticker = Find("Sticker1");
+		Transform sticker = Player.Find("Sticker1");
 		Player.Drag(sticker.position, sticker.position + new Vector3(-1.5f, 0.5f, 0));
-		Player.Drag(Find("MainPaint").position + new Vector3(-1, -0.5f, 0), Find("MainPaint").position + new Vector3(1, 0.5f, 0));
+		Player.Drag(Player.Find("MainPaint").position + new Vector3(-1, -0.5f, 0), Player.Find("MainPaint").position + new Vector3(1, 0.5f, 0));
 		Player.Tap(done);
 		Player.Until(() => tools[2].Complete, "the diaper");
 
-		Player.DragTool(Player.Tool(tools, 3), Find("RulerTarget"));
+		Player.DragTool(Player.Tool(tools, 3), Player.Find("RulerTarget"));
 		var rulerMark = view.container.GetComponentInChildren<RulerMarkControl>();
 		Player.Until(() => rulerMark.markCollider.enabled, "the ruler");
 		Player.Print("  (the ruler mark is let go too low: it stays to be moved again)");

@@ -80,18 +80,9 @@ public static class Level5Scene
 		fold.handClickTip = Ui("HandClickTip", fold.container, active: false);
 	}
 
-	static Transform Find(string name) => GameObject.Find(name).transform;
-
-	static void Choose(int bar, int option)
-	{
-		Player.Until(() => ui.secondBars[bar].activeSelf, "the second bar");
-		Player.Tap(ui.secondBars[bar].transform.GetChild(option));
-		Player.Tap(ui.secondBars[bar].transform.Find("Confirm"));
-	}
-
 	static void CarryBaby(float dx)
 	{
-		Transform baby = Find("Baby");
+		Transform baby = Player.Find("Baby");
 		Player.Until(() => baby.GetComponent<Collider2D>().enabled, "the baby to be carried");
 		Player.Drag(baby.position, baby.position + new Vector3(dx, 0, 0), 0.3f);
 		Player.Wait(1);
@@ -106,29 +97,29 @@ public static class Level5Scene
 		for (int i = 0; i < 4; i++)
 		{
 			Player.Wait(0.3f);
-			Player.Tap(Find("MainArmature"));
+			Player.Tap(Player.Find("MainArmature"));
 		}
 		CarryBaby(4.5f);
 
 		Player.Print("  (the body wash is dropped beside the tub: it goes back to its plate)");
 		Player.Drag(Player.Tool(tools, 0).transform.position, new Vector3(-3, 2, 0));
 		Player.Wait(0.5f);
-		Player.DragTool(tools[0], Find("TubTarget"));
-		Choose(0, 1);
+		Player.DragTool(tools[0], Player.Find("TubTarget"));
+		Player.Choose(0, 1);
 		Player.Until(() => tools[0].Complete, "the body wash", 60);
 
-		Player.DragTool(tools[1], 1.8f, Find("BodyTarget"));
+		Player.DragTool(tools[1], 1.8f, Player.Find("BodyTarget"));
 		Player.Until(() => tools[1].Complete, "the foam");
-		Player.DragTool(tools[2], 0.5f, Find("BodyTarget"));
+		Player.DragTool(tools[2], 0.5f, Player.Find("BodyTarget"));
 		CarryBaby(-4.5f);
 		Player.Until(() => tools[2].Complete, "the rinse");
 
-		Player.DragTool(Player.Tool(tools, 3), 2.6f, Find("Dirt1"), Find("Dirt2"));
+		Player.DragTool(Player.Tool(tools, 3), 2.6f, Player.Find("Dirt1"), Player.Find("Dirt2"));
 		Player.Until(() => tools[3].Complete, "the wipe");
-		Player.DragTool(tools[4], 5.8f, Find("NailTarget"));
+		Player.DragTool(tools[4], 5.8f, Player.Find("NailTarget"));
 		Player.Until(() => tools[4].Complete, "the nails");
-		Player.DragTool(tools[5], Find("PowderTarget"));
-		Choose(1, 1);
+		Player.DragTool(tools[5], Player.Find("PowderTarget"));
+		Player.Choose(1, 1);
 		Player.Until(() => tools[5].Complete, "the powder", 60);
 
 		Player.Tap(Player.Tool(tools, 6));
@@ -140,7 +131,7 @@ public static class Level5Scene
 			Player.Tap(part);
 		}
 		Player.Until(() => tools[6].Complete, "the folded diaper");
-		Player.DragTool(tools[7], Find("ClothesTarget"));
+		Player.DragTool(tools[7], Player.Find("ClothesTarget"));
 		Player.Until(() => tools[7].Complete, "the clothes");
 		Player.ReadStory();
 	}

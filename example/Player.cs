@@ -71,7 +71,24 @@ public static class Player
 	}
 
 	public static void Tap(Component c) => Tap(c.transform.position);
-	public static void Tap(string name) => Tap(GameObject.Find(name).transform);
+	public static void Tap(string name) => Tap(Find(name));
+	public static Transform Find(string name) => GameObject.Find(name).transform;
+
+	public static void TapEach(Transform target, int taps, float pause)
+	{
+		for (int i = 0; i < taps; i++)
+		{
+			Wait(pause);
+			Tap(target);
+		}
+	}
+
+	public static void Choose(int bar, int option)
+	{
+		Until(() => Scene.ui.secondBars[bar].activeSelf, "the second bar");
+		Tap(Scene.ui.secondBars[bar].transform.GetChild(option));
+		Tap(Scene.ui.secondBars[bar].transform.Find("Confirm"));
+	}
 
 	static void MoveTo(Vector3 to, int frames = 10)
 	{

@@ -15,8 +15,6 @@ public class GameTests
 		Player.Step(2);
 	}
 
-	static Transform Find(string name) => GameObject.Find(name).transform;
-
 	static bool Shown(Transform plate) => ((RectTransform)plate).anchoredPosition.y == Scene.ui.plateShowY;
 
 	[Theory]
@@ -46,7 +44,7 @@ public class GameTests
 		tools[0].SendMessage("OnComplete");
 		tools[1].SendMessage("OnComplete");
 		tools[2].SetTouchEnable(true);
-		Player.DragTool(Player.Tool(tools, 2), 2f, Find("WipeTarget"));
+		Player.DragTool(Player.Tool(tools, 2), 2f, Player.Find("WipeTarget"));
 		Player.Until(() => tools[2].Complete, "the wipe");
 		Player.Wait(0.6f);
 
@@ -58,7 +56,7 @@ public class GameTests
 		foreach (UIToolCompleteCheck tool in tools.Skip(3).Take(4))
 			tool.SendMessage("OnComplete");
 		var bandage = tools[7].GetComponent<CollisionTriggerTool>();
-		bandage.currentCollider = Find("BandageTarget").GetComponent<Collider2D>();
+		bandage.currentCollider = Player.Find("BandageTarget").GetComponent<Collider2D>();
 		view.OnTool8Hover(bandage);
 		Player.Wait(2);
 		Assert.Equal(1, UnlockManager.instance.GetUnlockMapLevel());
@@ -90,7 +88,7 @@ public class GameTests
 		Load("Level5");
 		var view = Level5.LevelPageManager.Instance.gameViewController;
 		Player.Tap(Scene.bottomText.skipButton);
-		Transform baby = Find("Baby");
+		Transform baby = Player.Find("Baby");
 		var up = view.mainArmature.transform.Find("slots/Package_up_1").GetComponent<Bone2D.Slot>();
 		var down = view.mainArmature.transform.Find("slots/Package_down_1").GetComponent<Bone2D.Slot>();
 		float bgX = view.bg.localPosition.x;
@@ -111,6 +109,129 @@ public class GameTests
 		Player.Wait(1);
 		Assert.Equal(bgX, view.bg.localPosition.x, 3);
 		Assert.True(view.tools[2].Complete);
+	}
+
+	// Holds the thing and moves the finger by `by` over some frames, then lets go.
+	static void Slide(Transform thing, Vector3 by, int frames)
+	{
+		Host.Press(thing.position);
+		Player.Step();
+		for (int i = 1; i <= frames; i++)
+		{
+			Host.MoveTo(Input.mousePosition + by / frames);
+			Player.Step();
+		}
+		Host.Release();
+		Player.Step(2);
+	}
+
+	static Level4.GameViewController LoadLevel4()
+	{
+		Load("Level4");
+		Player.Tap(Scene.bottomText.skipButton);
+		Player.Until(() => GameObject.Find("Buckle") != null, "the belt");
+		Player.Wait(0.6f);
+		Player.Tap("Buckle");
+		var view = Level4.LevelPageManager.Instance.gameViewController;
+		Player.Tool(view.tools, 0);
+		return view;
+	}
+
+	[Fact]
+	public void The_ruler_mark_drops_moves_out_of_range_lets_a_miss_try_again_and_finishes_once()
+	{
+		var mark = LoadLevel4().container.GetComponentInChildren<RulerMarkControl>();
+		mark.transform.parent.localScale = Vector3.one;
+		int finished = 0;
+		mark.OnFinished += () => finished++;
+		mark.StartWork();
+		Player.Step();
+
+		Slide(mark.transform, new Vector3(0, 5, 0), 1);
+		Assert.Equal(0, mark.transform.localPosition.y, 3);
+		Slide(mark.transform, new Vector3(0, 1, 0), 20);
+		Assert.Equal(1, mark.transform.localPosition.y, 2);
+		Assert.Equal(0, finished);
+		Assert.True(mark.markCollider.enabled);
+
+		Slide(mark.transform, new Vector3(0, 1.45f, 0), 30);
+		Player.Step(2);
+		Assert.Equal(1, finished);
+		Assert.False(mark.markCollider.enabled);
+		Slide(mark.transform, new Vector3(0, -0.1f, 0), 5);
+		Assert.Equal(1, finished);
+	}
+
+	[Fact]
+	public void The_scale_beam_tilts_by_where_the_weight_is_let_go_and_finishes_at_its_mark()
+	{
+		var view = LoadLevel4();
+		var weight = view.scaleArmature.GetComponentInChildren<ScaleMarkControl>();
+		Transform beam = weight.transform.parent;
+		int finished = 0;
+		weight.OnFinished += () => finished++;
+		weight.StartWork();
+		Player.Step();
+
+		Slide(weight.transform, new Vector3(1.5f, 0, 0), 30);
+		Player.Wait(0.6f);
+		Assert.Equal(79.38f * 0.5f, beam.localEulerAngles.z, 1);
+		Assert.Equal(0, finished);
+
+		Slide(weight.transform, new Vector3(0.9f, 0, 0), 30);
+		Player.Wait(0.6f);
+		Assert.Equal(79.38f * (1 - 2.3f / 3), beam.localEulerAngles.z, 1);
+		Assert.Equal(1, finished);
+		Assert.False(weight.markCollider.enabled);
+	}
+
+	[Fact]
+	public void An_ending_line_with_an_interaction_waits_for_the_tap_on_its_object()
+	{
+		var story = LoadLevel4().finishStory;
+		Assert.Null(GameObject.Find("FinishTouch1"));
+		story.StartStory();
+		Player.Wait(3);
+		Assert.False(Scene.bottomText.content.activeSelf);
+		Assert.True(GameObject.Find("FinishTouch1") != null);
+
+		Player.Tap("FinishTouch1");
+		Player.Wait(0.5f);
+		Assert.Equal("My tummy is full!", Scene.bottomText.text.text);
+		Assert.Null(GameObject.Find("FinishTouch1"));
+	}
+
+	[Fact]
+	public void The_milk_popup_reports_only_a_finished_milk_and_gives_water_only_after_powder()
+	{
+		var view = LoadLevel4();
+		Player.Tap(view.tools[0]);
+		Player.Wait(1);
+		var popup = Object.FindObjectOfType<MakeMilkPopupController>();
+		Assert.True(popup.toolSpoon.gameObject.activeSelf);
+		Assert.False(popup.toolThermos.gameObject.activeSelf);
+
+		popup.Close();
+		Player.Wait(1.5f);
+		Assert.Null(Object.FindObjectOfType<MakeMilkPopupController>());
+		Assert.True(view.tools[0].clickTool);
+	}
+
+	[Fact]
+	public void The_potato_popup_hands_scraper_knife_and_stirrer_in_turn_then_the_spoon()
+	{
+		var view = LoadLevel4();
+		Player.Tap(view.tools[1]);
+		var popup = Object.FindObjectOfType<MakePotatoPopupController>();
+		foreach (string tool in new[] { "Scraper", "Knife", "Stirrer" })
+		{
+			Player.Until(() => GameObject.Find(tool) != null, tool);
+			Player.Wait(0.6f);
+			Assert.Single(popup.container.GetComponentsInChildren<CollisionTriggerTool>());
+			Player.DragTool(Player.Find(tool), Player.Find("PotatoArmature"));
+		}
+		Player.Until(() => view.potatoSpoonTool.gameObject.activeSelf, "the spoon");
+		Assert.False(view.tools[1].gameObject.activeSelf);
 	}
 
 	[Fact]
@@ -175,7 +296,7 @@ public class GameTests
 	public void The_blood_cell_game_reports_done_when_every_cell_is_found_and_exit_at_its_button()
 	{
 		Load("Level3");
-		FindBloodGame game = BasePopUp.Show<FindBloodGame>("FindBloodGame", Find("GameView"));
+		FindBloodGame game = BasePopUp.Show<FindBloodGame>("FindBloodGame", Player.Find("GameView"));
 		game.particle = Level3.LevelPageManager.Instance.quanpingsmallParticle;
 		int done = 0, exits = 0;
 		game.OnFindBloodGameDone += () => done++;

@@ -12,7 +12,7 @@ public class GamePageManager : BasePageManager
 	protected virtual void Start()
 	{
 		Init();
-		if (UnlockManager.instance.GetUnlockAllContent() || UnlockManager.instance.GetUnlockFullVersion())
+		if (UnlockManager.instance.GetUnlockAllContent())
 			OnUnlockContents();
 		if (UnlockManager.instance.GetUnlockFullVersion())
 			OnUnlockLevels();

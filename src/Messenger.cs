@@ -26,17 +26,14 @@ public static class Messenger
 		return handler as T;
 	}
 
-	public static void AddListener(string eventName, Action handler) { Add(eventName, handler); }
 	public static void AddListener<T>(string eventName, Action<T> handler) { Add(eventName, handler); }
 	public static void AddListener<T1, T2>(string eventName, Action<T1, T2> handler) { Add(eventName, handler); }
 	public static void AddListener<T1, T2, T3>(string eventName, Action<T1, T2, T3> handler) { Add(eventName, handler); }
 
-	public static void RemoveListener(string eventName, Action handler) { Remove(eventName, handler); }
 	public static void RemoveListener<T>(string eventName, Action<T> handler) { Remove(eventName, handler); }
 	public static void RemoveListener<T1, T2>(string eventName, Action<T1, T2> handler) { Remove(eventName, handler); }
 	public static void RemoveListener<T1, T2, T3>(string eventName, Action<T1, T2, T3> handler) { Remove(eventName, handler); }
 
-	public static void DispatchEvent(string eventName) { Get<Action>(eventName)?.Invoke(); }
 	public static void DispatchEvent<T>(string eventName, T arg) { Get<Action<T>>(eventName)?.Invoke(arg); }
 	public static void DispatchEvent<T1, T2>(string eventName, T1 arg1, T2 arg2) { Get<Action<T1, T2>>(eventName)?.Invoke(arg1, arg2); }
 	public static void DispatchEvent<T1, T2, T3>(string eventName, T1 arg1, T2 arg2, T3 arg3) { Get<Action<T1, T2, T3>>(eventName)?.Invoke(arg1, arg2, arg3); }

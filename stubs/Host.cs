@@ -13,14 +13,6 @@ namespace UnityEngine
 			for (int i = 0; i < frames; i++) Engine.Frame();
 		}
 
-		public static void Run(float seconds) => Step((int)Math.Ceiling(seconds / Time.deltaTime - 1e-3));
-
-		public static bool RunUntil(Func<bool> done, float maxSeconds)
-		{
-			for (float t = 0; t < maxSeconds && !done(); t += Time.deltaTime) Engine.Frame();
-			return done();
-		}
-
 		public static void Press(Vector3 worldPoint)
 		{
 			Input._position = worldPoint;

@@ -36,7 +36,6 @@ namespace UnityEngine
 			_pixels = Enumerable.Repeat(Color.clear, width * height).ToArray();
 		}
 		public void SetPixel(int x, int y, Color color) { if (x >= 0 && y >= 0 && x < width && y < height) _pixels[y * width + x] = color; }
-		public Color GetPixel(int x, int y) => _pixels[y * width + x];
 		public void Apply() { }
 	}
 
@@ -177,10 +176,6 @@ namespace UnityEngine
 		internal static Dictionary<string, object> _values = new Dictionary<string, object>();
 		public static int GetInt(string key, int defaultValue = 0) => _values.TryGetValue(key, out object v) ? (int)v : defaultValue;
 		public static void SetInt(string key, int value) => _values[key] = value;
-		public static string GetString(string key, string defaultValue = "") => _values.TryGetValue(key, out object v) ? (string)v : defaultValue;
-		public static void SetString(string key, string value) => _values[key] = value;
-		public static bool HasKey(string key) => _values.ContainsKey(key);
-		public static void Save() { }
 	}
 
 	public static class JsonUtility

@@ -62,7 +62,6 @@ namespace UnityEngine.EventSystems
 	{
 		public Vector2 position;
 		public Vector2 delta;
-		public Vector2 pressPosition;
 	}
 
 	public interface IEventSystemHandler { }
@@ -108,7 +107,7 @@ namespace UnityEngine.EventSystems
 			if (Input.GetMouseButtonDown(0))
 			{
 				_pressed = Raycast(position);
-				_data = new PointerEventData { position = position, pressPosition = position };
+				_data = new PointerEventData { position = position };
 				_downTarget = HandlerOf<IPointerDownHandler>(_pressed);
 				_dragTarget = HandlerOf<IDragHandler>(_pressed) ?? HandlerOf<IBeginDragHandler>(_pressed);
 				_clickTarget = HandlerOf<IPointerClickHandler>(_pressed);

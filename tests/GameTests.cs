@@ -235,6 +235,35 @@ public class GameTests
 	}
 
 	[Fact]
+	public void Level4_opens_with_the_baby_getting_up_as_the_black_mask_fades()
+	{
+		Load("Level4");
+		var view = Level4.LevelPageManager.Instance.gameViewController;
+		Player.Wait(0.5f);
+		Assert.InRange(view.blackMask.color.a, 0.1f, 0.99f);
+		Assert.NotEqual(0, view.container.eulerAngles.z);
+
+		Player.Wait(3);
+		Assert.Equal(0, view.blackMask.color.a, 3);
+		Assert.Equal(0, view.container.eulerAngles.z % 360, 3);
+		Assert.Equal(Vector3.one, view.container.localScale);
+	}
+
+	[Fact]
+	public void Level5_clothes_before_the_bath_still_find_the_diaper_slot()
+	{
+		Load("Level5");
+		var view = Level5.LevelPageManager.Instance.gameViewController;
+		var clothes = view.tools[7].GetComponent<CollisionTriggerTool>();
+		clothes.currentCollider = Player.Find("ClothesTarget").GetComponent<Collider2D>();
+
+		view.OnTool8Hover(clothes);
+		Player.Wait(1.5f);
+
+		Assert.True(view.tools[7].Complete);
+	}
+
+	[Fact]
 	public void RemoveCurrentCollider_calls_back_only_when_no_target_is_left()
 	{
 		Program.Start();

@@ -46,7 +46,7 @@ public static class Level2Scene
 		Transform[] plates = ui.bottomPlatesParent.Cast<Transform>().ToArray();
 		Tool(plates[0], "Pacifier", -200, view, "OnTool1Hover", nippleTarget);
 		Tool(plates[0], "Pulse", 0, view, "OnTool2Hover", pulseTarget);
-		Tool(plates[0], "Wipe", 200, view, "OnTool3Hover", wipeTarget);
+		Tool(plates[0], "Wipe", 200, view, "OnTool3Hover", wipeTarget).hoverSound = "wipe";
 		Tool(plates[1], "Needle", -200, view, "OnTool4Hover", needleTarget);
 		Tool(plates[1], "Drip", 0, view, "OnTool5Hover", dripTarget);
 		CollisionTriggerTool syringe = Tool(plates[1], "Syringe", 200, view, "OnTool6Hover", bottleTarget, injectTarget);
@@ -54,7 +54,7 @@ public static class Level2Scene
 		Arm("SyringeArmature", syringe.transform, 0, 0, Enumerable.Range(0, 11).Select(i => "syringe" + i).ToArray());
 		syringe.drager.onBeginDrag.AddPersistentListener(view, "ShowYaoPing");
 		syringe.drager.onEndDrag.AddPersistentListener(view, "HideYaoPing");
-		Tool(plates[2], "Wipe2", -200, view, "OnTool7Hover", wipeTarget2);
+		Tool(plates[2], "Wipe2", -200, view, "OnTool7Hover", wipeTarget2).hoverSound = "wipe";
 		Tool(plates[2], "Bandage", 0, view, "OnTool8Hover", bandageTarget);
 		foreach (UIToolCompleteCheck check in plates.SelectMany(p => p.GetComponentsInChildren<UIToolCompleteCheck>(true)).Skip(1))
 			check.touchEnable = false;

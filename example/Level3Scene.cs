@@ -48,6 +48,7 @@ public static class Level3Scene
 			Tool(plates[1], "InjectionTool", 200, view, "OnTool6Hover", injectionTarget),
 		};
 		Arm("StethoscopeArmature", tools[1].transform, 0, 0, "0standby", "1listen");
+		tools[3].hoverSound = "wipe";
 		foreach (CollisionTriggerTool tool in tools)
 		{
 			tool.drager.onBeginDrag.AddPersistentListener(view, "ZoomInBody");

@@ -48,7 +48,7 @@ public static class Level5Scene
 		Slot(bottle.transform, "lip_1", 3);
 		Tool<FoamTool>(plates[0], "Foam", 0, view, null, body).onDone.AddPersistentListener(view, "OnTool2Done");
 		Tool<FoamCleanTool>(plates[0], "Shower", 200, view, null, body).onDone.AddPersistentListener(view, "OnTool3Done");
-		Tool(plates[1], "Towel", -200, view, "OnTool4Hover", dirt);
+		Tool(plates[1], "Towel", -200, view, "OnTool4Hover", dirt).hoverSound = "wipe";
 		Tool(plates[1], "NailClipper", 0, view, "OnTool5Hover", nail);
 		CollisionTriggerTool powder = Tool(plates[1], "Powder", 200, view, "OnTool6Hover", powderTarget);
 		Slot(Arm("PowderArmature", powder.transform, 0, 0, "1standby_1", "2use_1", "4after_use_1").transform, "baby_powder_1", 3);

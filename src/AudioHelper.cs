@@ -27,6 +27,8 @@ public class AudioHelper : MonoBehaviour
 		float length = Resources.Load<AudioClip>(path).length;
 		AudioManager.Instance.PlaySoundEffect(path);
 		Object.FindObjectOfType<BottomText>().ShowText(text, right);
+		// One line shows at a time: the end of the line it replaces must not run.
+		StopAllCoroutines();
 		StartCoroutine(CallAfter(length, onEnd));
 		return length;
 	}

@@ -79,6 +79,7 @@ public class LevelStoryBase : MonoBehaviour
 	public virtual void SkipAll()
 	{
 		StopAllCoroutines();
+		AudioHelper.Instance.StopAllCoroutines();
 		OnStoryFinish();
 	}
 

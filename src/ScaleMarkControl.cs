@@ -26,6 +26,10 @@ public class ScaleMarkControl : MonoBehaviour
 		StopWork();
 		// Beam rotation captured at start so tilts are applied on top of its authored angle.
 		baseAngle = transform.parent.localEulerAngles.z;
+	}
+
+	void Start()
+	{
 		SpriteLayerInputManager.Instance.OnTouchDown += OnDown;
 		SpriteLayerInputManager.Instance.OnTouchMove += OnMove;
 		SpriteLayerInputManager.Instance.OnTouchUp += OnUp;

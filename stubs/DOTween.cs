@@ -121,9 +121,6 @@ namespace DG.Tweening
 		public static Tweener<float> To(Func<float> getter, Action<float> setter, float endValue, float duration)
 			=> ShortcutExtensions.Float(null, getter, setter, endValue, duration);
 
-		public static Tweener<Vector3> To(Func<Vector3> getter, Action<Vector3> setter, Vector3 endValue, float duration)
-			=> ShortcutExtensions.Vector(null, getter, setter, endValue, duration);
-
 		public static Tweener<Color> To(Func<Color> getter, Action<Color> setter, Color endValue, float duration)
 			=> new Tweener<Color>(null, getter, setter, endValue, duration, (a, b, t) => new Color(
 				Lerp(a.r, b.r, t), Lerp(a.g, b.g, t), Lerp(a.b, b.b, t), Lerp(a.a, b.a, t)), null);

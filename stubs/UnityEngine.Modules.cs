@@ -47,7 +47,6 @@ namespace UnityEngine
 
 	public class Renderer : Component
 	{
-		public bool enabled = true;
 		public string sortingLayerName = "Default";
 		public int sortingOrder;
 	}
@@ -62,7 +61,6 @@ namespace UnityEngine
 	{
 		private float _playedAt = float.NegativeInfinity;
 		public void Play() => _playedAt = Time.time;
-		public void Stop() => _playedAt = float.NegativeInfinity;
 		public bool isPlaying => Time.time - _playedAt < 1f;
 	}
 
@@ -101,11 +99,9 @@ namespace UnityEngine
 		public AudioClip clip;
 		public float volume = 1;
 		public bool loop;
-		private float _startAt = float.PositiveInfinity;
-		public void Play() => _startAt = Time.time;
-		public void PlayDelayed(float delay) => _startAt = Time.time + delay;
-		public void Stop() => _startAt = float.PositiveInfinity;
-		public bool isPlaying => clip != null && Time.time >= _startAt && (loop || Time.time < _startAt + clip.length);
+		public void Play() { }
+		public void PlayDelayed(float delay) { }
+		public void Stop() { }
 	}
 
 	public class Collider2D : Behaviour

@@ -33,7 +33,6 @@ namespace UnityEngine.Events
 	{
 		private List<Action> _listeners = new List<Action>();
 		public void AddListener(Action call) => _listeners.Add(call);
-		public void RemoveListener(Action call) => _listeners.Remove(call);
 		public void RemoveAllListeners() => _listeners.Clear();
 		public void Invoke()
 		{
@@ -44,15 +43,7 @@ namespace UnityEngine.Events
 
 	public class UnityEvent<T> : UnityEventBase
 	{
-		private List<Action<T>> _listeners = new List<Action<T>>();
-		public void AddListener(Action<T> call) => _listeners.Add(call);
-		public void RemoveListener(Action<T> call) => _listeners.Remove(call);
-		public void RemoveAllListeners() => _listeners.Clear();
-		public void Invoke(T arg)
-		{
-			InvokePersistent(new object[] { arg });
-			foreach (Action<T> call in _listeners.ToList()) call(arg);
-		}
+		public void Invoke(T arg) => InvokePersistent(new object[] { arg });
 	}
 }
 
@@ -66,7 +57,6 @@ namespace UnityEngine.EventSystems
 
 	public interface IEventSystemHandler { }
 	public interface IPointerDownHandler : IEventSystemHandler { void OnPointerDown(PointerEventData eventData); }
-	public interface IPointerUpHandler : IEventSystemHandler { void OnPointerUp(PointerEventData eventData); }
 	public interface IPointerClickHandler : IEventSystemHandler { void OnPointerClick(PointerEventData eventData); }
 	public interface IBeginDragHandler : IEventSystemHandler { void OnBeginDrag(PointerEventData eventData); }
 	public interface IDragHandler : IEventSystemHandler { void OnDrag(PointerEventData eventData); }
@@ -130,7 +120,6 @@ namespace UnityEngine.EventSystems
 				PointerEventData data = _data;
 				_data = null;
 				data.delta = Vector2.zero;
-				Execute<IPointerUpHandler>(_downTarget, h => h.OnPointerUp(data));
 				if (_dragging) Execute<IEndDragHandler>(_dragTarget, h => h.OnEndDrag(data));
 				else if (_clickTarget != null && HandlerOf<IPointerClickHandler>(Raycast(position)) == _clickTarget)
 					Execute<IPointerClickHandler>(_clickTarget, h => h.OnPointerClick(data));

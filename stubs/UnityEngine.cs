@@ -18,14 +18,12 @@ namespace UnityEngine
 		public static Vector2 operator +(Vector2 a, Vector2 b) => new Vector2(a.x + b.x, a.y + b.y);
 		public static Vector2 operator -(Vector2 a, Vector2 b) => new Vector2(a.x - b.x, a.y - b.y);
 		public static Vector2 operator *(Vector2 a, float d) => new Vector2(a.x * d, a.y * d);
-		public static Vector2 operator /(Vector2 a, float d) => new Vector2(a.x / d, a.y / d);
 		public static bool operator ==(Vector2 a, Vector2 b) => (a - b).magnitude < 1e-5f;
 		public static bool operator !=(Vector2 a, Vector2 b) => !(a == b);
 		public static implicit operator Vector3(Vector2 v) => new Vector3(v.x, v.y, 0);
 		public static implicit operator Vector2(Vector3 v) => new Vector2(v.x, v.y);
 		public override bool Equals(object o) => o is Vector2 v && this == v;
 		public override int GetHashCode() => x.GetHashCode() ^ y.GetHashCode();
-		public override string ToString() => $"({x:F2}, {y:F2})";
 	}
 
 	public struct Vector3
@@ -39,15 +37,12 @@ namespace UnityEngine
 		public static Vector3 Scale(Vector3 a, Vector3 b) => new Vector3(a.x * b.x, a.y * b.y, a.z * b.z);
 		public static Vector3 operator +(Vector3 a, Vector3 b) => new Vector3(a.x + b.x, a.y + b.y, a.z + b.z);
 		public static Vector3 operator -(Vector3 a, Vector3 b) => new Vector3(a.x - b.x, a.y - b.y, a.z - b.z);
-		public static Vector3 operator -(Vector3 a) => new Vector3(-a.x, -a.y, -a.z);
 		public static Vector3 operator *(Vector3 a, float d) => new Vector3(a.x * d, a.y * d, a.z * d);
-		public static Vector3 operator *(float d, Vector3 a) => a * d;
 		public static Vector3 operator /(Vector3 a, float d) => new Vector3(a.x / d, a.y / d, a.z / d);
 		public static bool operator ==(Vector3 a, Vector3 b) => (a - b).magnitude < 1e-5f;
 		public static bool operator !=(Vector3 a, Vector3 b) => !(a == b);
 		public override bool Equals(object o) => o is Vector3 v && this == v;
 		public override int GetHashCode() => x.GetHashCode() ^ y.GetHashCode() ^ z.GetHashCode();
-		public override string ToString() => $"({x:F2}, {y:F2}, {z:F2})";
 	}
 
 	public struct Color
@@ -57,11 +52,6 @@ namespace UnityEngine
 		public static Color clear => new Color(0, 0, 0, 0);
 		public static Color white => new Color(1, 1, 1, 1);
 		public static Color black => new Color(0, 0, 0, 1);
-		public static Color Lerp(Color x, Color y, float t) => new Color(x.r + (y.r - x.r) * t, x.g + (y.g - x.g) * t, x.b + (y.b - x.b) * t, x.a + (y.a - x.a) * t);
-		public static bool operator ==(Color x, Color y) => x.r == y.r && x.g == y.g && x.b == y.b && x.a == y.a;
-		public static bool operator !=(Color x, Color y) => !(x == y);
-		public override bool Equals(object o) => o is Color c && this == c;
-		public override int GetHashCode() => r.GetHashCode() ^ a.GetHashCode();
 	}
 
 	public static class Mathf
@@ -70,9 +60,6 @@ namespace UnityEngine
 		public const float Deg2Rad = PI / 180f;
 		public static float Abs(float f) => Math.Abs(f);
 		public static float Min(float a, float b) => Math.Min(a, b);
-		public static float Max(float a, float b) => Math.Max(a, b);
-		public static float Clamp01(float v) => Math.Clamp(v, 0f, 1f);
-		public static float Lerp(float a, float b, float t) => a + (b - a) * Clamp01(t);
 		public static float Sin(float f) => (float)Math.Sin(f);
 		public static float Cos(float f) => (float)Math.Cos(f);
 	}
@@ -81,7 +68,6 @@ namespace UnityEngine
 	{
 		internal static System.Random _random = new System.Random(1);
 		public static int Range(int min, int max) => _random.Next(min, max);
-		public static float Range(float min, float max) => min + (float)_random.NextDouble() * (max - min);
 	}
 
 	public static class Time
@@ -117,7 +103,6 @@ namespace UnityEngine
 		public static implicit operator bool(Object o) => o != null;
 		public override bool Equals(object o) => o is Object u ? this == u : o == null && _destroyed;
 		public override int GetHashCode() => base.GetHashCode();
-		public override string ToString() => name;
 
 		public static void Destroy(Object o) { if (o != null) Engine._destroyQueue.Add(o); }
 		public static void DestroyImmediate(Object o) => Engine.DestroyNow(o);
@@ -162,8 +147,6 @@ namespace UnityEngine
 		public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
 		public Component AddComponent(Type type)
 		{
-			if (type == typeof(RectTransform))
-				return _transform as RectTransform ?? Engine.ToRectTransform(this);
 			var c = (Component)Activator.CreateInstance(type);
 			c._gameObject = this;
 			_components.Add(c);
@@ -202,7 +185,6 @@ namespace UnityEngine
 		public Transform transform => _gameObject._transform;
 		public override string name { get => _gameObject.name; set => _gameObject.name = value; }
 		public T GetComponent<T>() => _gameObject.GetComponent<T>();
-		public T[] GetComponents<T>() => _gameObject.GetComponents<T>();
 		public T GetComponentInChildren<T>(bool includeInactive = false) => _gameObject.GetComponentInChildren<T>(includeInactive);
 		public T[] GetComponentsInChildren<T>(bool includeInactive = false) => _gameObject.GetComponentsInChildren<T>(includeInactive);
 		public T GetComponentInParent<T>() => _gameObject.GetComponentInParent<T>();
@@ -237,32 +219,15 @@ namespace UnityEngine
 	public sealed class Coroutine : YieldInstruction
 	{
 		internal MonoBehaviour _owner;
-		internal Stack<IEnumerator> _stack = new Stack<IEnumerator>();
+		internal IEnumerator _routine;
 		internal float _waitUntil;
-		internal Coroutine _waitFor;
 		internal bool _done;
 
 		internal void Step()
 		{
-			while (!_done)
-			{
-				if (Time.time < _waitUntil - 1e-4f || (_waitFor != null && !_waitFor._done)) return;
-				_waitFor = null;
-				IEnumerator top = _stack.Peek();
-				if (!top.MoveNext())
-				{
-					_stack.Pop();
-					_done = _stack.Count == 0;
-					continue;
-				}
-				switch (top.Current)
-				{
-					case IEnumerator nested: _stack.Push(nested); continue;
-					case WaitForSeconds wait: _waitUntil = Time.time + wait._seconds; return;
-					case Coroutine other: _waitFor = other; continue;
-					default: return;
-				}
-			}
+			if (_done || Time.time < _waitUntil - 1e-4f) return;
+			if (!_routine.MoveNext()) _done = true;
+			else if (_routine.Current is WaitForSeconds wait) _waitUntil = Time.time + wait._seconds;
 		}
 	}
 
@@ -270,8 +235,7 @@ namespace UnityEngine
 	{
 		public Coroutine StartCoroutine(IEnumerator routine)
 		{
-			var c = new Coroutine { _owner = this };
-			c._stack.Push(routine);
+			var c = new Coroutine { _owner = this, _routine = routine };
 			Engine._coroutines.Add(c);
 			c.Step();
 			return c;
@@ -396,18 +360,6 @@ namespace UnityEngine
 			go._transform = t;
 			t._gameObject = go;
 			go._components.Insert(0, t);
-		}
-
-		internal static RectTransform ToRectTransform(GameObject go)
-		{
-			Transform old = go._transform;
-			var rt = new RectTransform { _gameObject = go, _parent = old._parent, _children = old._children };
-			rt.CopyPose(old);
-			rt._children.ForEach(c => c._parent = rt);
-			if (old._parent != null) old._parent._children[old._parent._children.IndexOf(old)] = rt;
-			go._components[0] = rt;
-			go._transform = rt;
-			return rt;
 		}
 
 		internal static GameObject Root(GameObject go) => go._transform.root.gameObject;

@@ -1,6 +1,6 @@
 namespace Level2
 {
-	public class LevelFinishStory : LevelStoryBase
-	{
-	}
+    public class LevelFinishStory : LevelStoryBase
+    {
+    }
 }

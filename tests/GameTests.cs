@@ -304,21 +304,58 @@ public class GameTests
 	}
 
 	[Theory]
-	[InlineData(5, null, true)]
-	[InlineData(1, "UnlockFullVersion", false)]
-	[InlineData(1, "AllPresentGot", false)]
-	public void A_completed_level_never_lowers_the_map_and_hands_a_present_unless_all_are_taken_or_bought(int mapLevel, string flag, bool present)
+	[InlineData(9, null)]
+	[InlineData(1, "UnlockAllContent")]
+	[InlineData(1, "UnlockFullVersion")]
+	[InlineData(1, "AllPresentGot")]
+	public void A_completed_level_never_lowers_the_map_and_hands_presents_until_bought_or_all_taken(int mapLevel, string flag)
 	{
-		Load("Level2");
+		Load("Level5");
 		UnlockManager.instance.SetMapLevel(mapLevel);
 		if (flag != null) PlayerPrefs.SetInt(flag, 1);
+		PlayerPrefs.SetInt("PresentIndex", 3);
 
-		Level2.LevelPageManager.Instance.SetLevelComplete();
+		Level5.LevelPageManager.Instance.SetLevelComplete();
 		Player.Wait(2.5f);
 
-		Assert.Equal(System.Math.Max(mapLevel, 3), UnlockManager.instance.GetUnlockMapLevel());
-		Assert.Equal(present, Object.FindObjectOfType<PresentPopupController>() != null);
-		Assert.Equal(present ? "Level2" : "MapPage", SceneManager.GetActiveScene().name);
+		Assert.Equal(System.Math.Max(mapLevel, 6), UnlockManager.instance.GetUnlockMapLevel());
+		Assert.Equal(flag == null, Player.log.Contains("  popup opened: PresentPopup"));
+		if (flag == null)
+		{
+			// The last of the four presents: the next completion goes straight to the map.
+			Player.Wait(0.5f);
+			Player.Tap("Take");
+			SceneManager.LoadScene("Level5");
+			Player.Step(2);
+			Level5.LevelPageManager.Instance.SetLevelComplete();
+			Player.Wait(2.5f);
+			Assert.Equal(1, Player.log.Count(l => l == "  popup opened: PresentPopup"));
+		}
+		Assert.Equal("MapPage", SceneManager.GetActiveScene().name);
+	}
+
+	[Fact]
+	public void The_made_diaper_carries_the_popups_painting_and_fixed_copies_of_its_stickers()
+	{
+		var view = LoadLevel4();
+		Player.DragTool(view.tools[2], Player.Find("DiaperTarget"));
+		Player.Until(() => GameObject.Find("DoneButton") != null, "the diaper popup");
+		Player.Wait(0.6f);
+		var popup = Object.FindObjectOfType<MakeDiaperPopupController>();
+		Transform sticker = Player.Find("Sticker1"), paint = popup.mainPaint.transform;
+		Player.Drag(sticker.position, sticker.position + new Vector3(-1.5f, 0.5f, 0));
+		Vector3 placed = sticker.localPosition;
+		Player.Drag(paint.position - new Vector3(1, 0.5f, 0), paint.position + new Vector3(1, 0.5f, 0));
+		var painting = popup.mainPaint.canvasMat.mainTexture;
+
+		Player.Tap(popup.doneButton);
+		Player.Until(() => view.tools[2].Complete, "the diaper");
+
+		Assert.Same(painting, view.diaper.GetComponentInChildren<RenderTexturePainter>().canvasMat.mainTexture);
+		var stickers = view.diaper.Find("StickerContainer").GetComponentsInChildren<SpriteRenderer>();
+		Assert.Equal(3, stickers.Length);
+		Assert.Equal(placed, stickers[1].transform.localPosition);
+		Assert.All(stickers, s => Assert.True(s.GetComponent<Collider2D>() == null && s.GetComponent<SpriteDrag>() == null));
 	}
 
 	[Fact]

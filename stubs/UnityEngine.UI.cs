@@ -65,7 +65,7 @@ namespace UnityEngine.EventSystems
 	// Not a component here: the one pointer of the host is processed at the start of every frame.
 	public static class EventSystem
 	{
-		static GameObject _pressed, _downTarget, _dragTarget, _clickTarget;
+		static GameObject _pressed, _dragTarget, _clickTarget;
 		static bool _dragging;
 		static PointerEventData _data;
 
@@ -98,11 +98,10 @@ namespace UnityEngine.EventSystems
 			{
 				_pressed = Raycast(position);
 				_data = new PointerEventData { position = position };
-				_downTarget = HandlerOf<IPointerDownHandler>(_pressed);
 				_dragTarget = HandlerOf<IDragHandler>(_pressed) ?? HandlerOf<IBeginDragHandler>(_pressed);
 				_clickTarget = HandlerOf<IPointerClickHandler>(_pressed);
 				_dragging = false;
-				Execute<IPointerDownHandler>(_downTarget, h => h.OnPointerDown(_data));
+				Execute<IPointerDownHandler>(HandlerOf<IPointerDownHandler>(_pressed), h => h.OnPointerDown(_data));
 			}
 			else if (_data != null && Input.GetMouseButton(0) && position != _data.position)
 			{
@@ -128,7 +127,7 @@ namespace UnityEngine.EventSystems
 
 		internal static void Reset()
 		{
-			_pressed = _downTarget = _dragTarget = _clickTarget = null;
+			_pressed = _dragTarget = _clickTarget = null;
 			_data = null;
 			_dragging = false;
 		}

@@ -65,6 +65,34 @@ public class GameTests
 	}
 
 	[Fact]
+	public void A_tap_on_the_filled_syringe_at_the_arm_plays_only_the_injection()
+	{
+		Load("Level2");
+		var view = Level2.LevelPageManager.Instance.gameViewController;
+		Player.Tap(Scene.bottomText.skipButton);
+		foreach (UIToolCompleteCheck tool in view.tools.Take(2))
+			tool.SendMessage("OnComplete");
+		view.tools[2].SetTouchEnable(true);
+		Player.DragTool(Player.Tool(view.tools, 2), 2f, Player.Find("WipeTarget"));
+		Player.Until(() => view.tools[2].Complete, "the wipe");
+		Player.DragTool(Player.Tool(view.tools, 3), Player.Find("NeedleTarget"));
+		Player.Until(() => view.tools[3].Complete, "the needle");
+		Player.DragTool(view.tools[4], Player.Find("DripTarget"));
+		Player.Until(() => view.tools[4].Complete, "the drip");
+		UIToolCompleteCheck syringe = view.tools[5];
+		Player.DragTool(syringe, Player.Find("BottleTarget"));
+		Player.Wait(2);
+		Player.TapEach(syringe.transform, 5, 1.2f);
+		Player.Until(() => view.injectTarget.activeSelf, "the filled syringe");
+		Player.Wait(1);
+		Player.DragTool(syringe, Player.Find("InjectTarget"));
+		Player.Wait(1.2f);
+
+		Player.Tap(syringe);
+		Assert.Single(AudioManager.Instance.gameObject.GetComponents<AudioSource>(), s => s.clip.name == "inject");
+	}
+
+	[Fact]
 	public void A_tool_dropped_off_its_target_goes_back_to_its_plate_undone()
 	{
 		Load("Level2");
@@ -199,6 +227,28 @@ public class GameTests
 		Player.Wait(0.5f);
 		Assert.Equal("My tummy is full!", Scene.bottomText.text.text);
 		Assert.Null(GameObject.Find("FinishTouch1"));
+	}
+
+	[Fact]
+	public void An_interaction_object_two_lines_use_moves_the_dialogue_on_at_each_tap()
+	{
+		Program.Start();
+		SceneManager.LoadScene("Level4");
+		Player.Step();
+		var story = Level4.LevelPageManager.Instance.gameViewController.finishStory;
+		story.storyData = Resources.Load<TextAsset>("Stories/Level4FinishTouchedTwice");
+		Transform touch = Player.Find("FinishTouch1");
+		Player.Step(2);
+		Player.Tap(Scene.bottomText.skipButton);
+		story.StartStory();
+
+		for (int line = 0; line < 2; line++)
+		{
+			Player.Until(() => touch.gameObject.activeSelf, "the interaction object");
+			Player.Tap(touch);
+		}
+		Player.Wait(0.5f);
+		Assert.Equal("Well done! You took great care of the baby.", Scene.bottomText.text.text);
 	}
 
 	[Fact]

@@ -439,6 +439,8 @@ namespace Level2
                                     // Clearing yaoping makes ShowYaoPing and HideYaoPing return
                                     // early from now on.
                                     yaoping = null;
+                                    // The injection leg adds its own tap listener.
+                                    touchTool.OnTouchDown.RemoveAllListeners();
                                     tool.drager.dragChangeRotate = -20f;
                                     tool.drager.dragChangeScale = 1.2f;
                                 }

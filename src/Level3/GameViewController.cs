@@ -62,6 +62,7 @@ namespace Level3
 
 		public void ZoomInBody ()
 		{
+			container.DOKill();
 			container.DOScale(1.3f, 0.4f).SetEase(Ease.OutQuart);
 			container.DOLocalMove(new Vector3(-0.31f,2.64f,0f), 0.4f).SetEase(Ease.OutQuart);
 		}

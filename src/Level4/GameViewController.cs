@@ -328,9 +328,7 @@ namespace Level4
                         tools[1].gameObject.SetActive(true);
                         tool.gameObject.SetActive(false);
                         SetToolDone(tools[1].gameObject);
-                        // Random.Range with int arguments excludes the upper bound, so this always
-                        // gives "fart_1".
-                        string sound = "fart_" + Random.Range(1, 2);
+                        string sound = "fart_" + Random.Range(1, 3);
                         AudioManager.Instance.PlaySoundEffect(sound, 1f, 0.5f);
                     };
                 }, 0);

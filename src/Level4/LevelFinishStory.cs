@@ -41,10 +41,9 @@ namespace Level4
             base.ReadData();
             foreach (SoundTimeLinePlayer.TimeLineData data in _datas)
             {
-                // Objects named in the timeline are found by global name; a missing one gets a
-                // placeholder with a trigger collider and a SpriteTouch on layer mask 1, but it is
-                // not added to _interactionGo, so a later lookup in CheckRoleAnimation throws.
-                if (data.interaction != string.Empty)
+                // Objects named in the timeline are found by global name, once each; a missing one
+                // gets a placeholder with a trigger collider and a SpriteTouch on layer mask 1.
+                if (data.interaction != string.Empty && !_interactionGo.ContainsKey(data.interaction))
                 {
                     GameObject iObject = GameObject.Find(data.interaction);
                     if (iObject == null)
@@ -59,6 +58,9 @@ namespace Level4
                         collider.isTrigger = true;
                         SpriteTouch touch = go.AddComponent<SpriteTouch>();
                         touch.layerMask = 1;
+                        _interactionGo.Add(data.interaction, go);
+                        go.SetActive(false);
+                        touch.onClick.AddListener(() => { OnInteraction(touch); });
                     }
                     else
                     {
@@ -84,8 +86,8 @@ namespace Level4
         private void OnInteraction(SpriteTouch touch)
         {
             AudioManager.Instance.PlaySoundEffect("UI/button");
-            // Listeners are removed so one tap moves the dialogue on by exactly one line.
-            touch.onClick.RemoveAllListeners();
+            // Hiding the object makes one tap move the dialogue on by exactly one line; the
+            // listener stays for a later line that uses the same object.
             touch.gameObject.SetActive(false);
             LevelPageManager.Instance.uiController.HideHandClickTip();
 

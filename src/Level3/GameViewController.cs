@@ -616,7 +616,7 @@ namespace Level3
 					// tools holds completed and pending tools in one list, so indexing by
 					// completeCount picks the next tool only when tools complete in list order;
 					// with useToolInOrder that order is enforced by enabling one tool at a time.
-					UIToolCompleteCheck nextTool = (UIToolCompleteCheck)tools[completeCount];
+					UIToolCompleteCheck nextTool = tools[completeCount];
 					nextTool.SetTouchEnable(true);
 				}
 			}));

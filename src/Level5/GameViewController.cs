@@ -134,7 +134,7 @@ namespace Level5
                 AudioManager.Instance.PlaySoundEffect("Vo/95");
                 StartCoroutine(DelayCallBack(1f, ()=>
                 {
-                    ((Collider2D)mainArmature.transform.parent.GetComponent<Collider2D>()).enabled = true;
+                    mainArmature.transform.parent.GetComponent<Collider2D>().enabled = true;
                     Vector3 dest = mainArmature.transform.position + new Vector3(4.5f, 0, 0);
                     LevelPageManager.Instance.uiController.ShowHandTip(mainArmature.transform.position, dest ,4f);
                     AudioManager.Instance.PlaySoundEffect("Vo/97");
@@ -282,15 +282,15 @@ namespace Level5
             tool.RemoveAllFoam();
             //play the water onto the body
             mainArmature.PlayAnimation("6clean_water", 0.1f);
-            ((Bone2D.Slot)mainArmature.transform.Find("slots/hair").GetComponent<Bone2D.Slot>()).displayIndex = 0;
-            _diaperSlot = ((Bone2D.Slot)mainArmature.transform.Find("slots/diapers").GetComponent<Bone2D.Slot>());
+            mainArmature.transform.Find("slots/hair").GetComponent<Bone2D.Slot>().displayIndex = 0;
+            _diaperSlot = mainArmature.transform.Find("slots/diapers").GetComponent<Bone2D.Slot>();
             _diaperSlot.displayIndex = 2;
 
             LevelPageManager.Instance.quanpingsmallParticle.transform.position = tool.transform.position;
             LevelPageManager.Instance.quanpingsmallParticle.Play();
             AudioManager.Instance.PlaySoundEffect("UI/shiny");
 
-            ((Collider2D)mainArmature.transform.parent.GetComponent<Collider2D>()).enabled = true;
+            mainArmature.transform.parent.GetComponent<Collider2D>().enabled = true;
             // The hint points 4.5 units left, the reverse of the earlier 4.5 right, leading the
             // baby back out of the bath.
             Vector3 dest = mainArmature.transform.position + new Vector3(-4.5f, 0, 0);
@@ -347,7 +347,7 @@ namespace Level5
             HandleTarget handle = target.GetComponent<HandleTarget>();
             handle.userInteger ++;
             handle.userFloat ++;
-            float progress = (float)handle.userFloat/(80f*4f);
+            float progress = handle.userFloat/(80f*4f);
 
             Messenger.DispatchEvent("event_set_progress_indicator_progress", tool.name, progress);
 
@@ -439,7 +439,7 @@ namespace Level5
         public void OnFoldDiaperDone(FoldDiaperPopupController controller)
         {
             if(_diaperSlot == null)
-                _diaperSlot = ((Bone2D.Slot)mainArmature.transform.Find("slots/diapers").GetComponent<Bone2D.Slot>());
+                _diaperSlot = mainArmature.transform.Find("slots/diapers").GetComponent<Bone2D.Slot>();
             StartCoroutine(DelayCallBack(0.5f, ()=>{
                 SpriteRenderer diaper = controller.diaperDone;
                 // Reparented to the game container so the flight to the diaper slot moves in the
@@ -460,7 +460,7 @@ namespace Level5
                         // Marks tools[6] done rather than the controller, because the fold popup,
                         // not a drag, finishes this step.
                         SetToolDone(tools[6].gameObject);
-                        Destroy(((SpriteRenderer)diaper.GetComponent<SpriteRenderer>()).gameObject);
+                        Destroy(diaper.gameObject);
                     });
                 });
             }));
@@ -477,7 +477,7 @@ namespace Level5
             // The tool shrinks to zero while it jumps, so it vanishes on landing. _diaperSlot is
             // looked up here when the wash or diaper step has not run yet.
             if(_diaperSlot == null)
-                _diaperSlot = ((Bone2D.Slot)mainArmature.transform.Find("slots/diapers").GetComponent<Bone2D.Slot>());
+                _diaperSlot = mainArmature.transform.Find("slots/diapers").GetComponent<Bone2D.Slot>();
             tool.transform.DOJump(target.position, 1f, 1, 0.5f).OnComplete(()=>{
                 mainArmature.PlayAnimation("8standby_with_clothes", 0.1f);
                 LevelPageManager.Instance.quanpingsmallParticle.transform.position = _diaperSlot.transform.position;

@@ -31,7 +31,6 @@ public class MakePotatoPopupController : BasePopUp
 	}
 
 	public void OnToolScarperHover(CollisionTriggerTool tool){
-		var sourcePoint = tool.currentCollider.transform;
 		tool.SetDragEnable(false);
 		BlockLayer.Show("BlockLayer2");
 		tool.transform.DOMove(tool.currentCollider.transform.position - tool.drager.triggerPos.transform.position, 0.2f).SetRelative().OnComplete(()=>{
@@ -48,7 +47,6 @@ public class MakePotatoPopupController : BasePopUp
 	}
 
 	public void OnToolKnifeHover(CollisionTriggerTool tool){
-		var sourcePoint = tool.currentCollider.transform;
 		tool.SetDragEnable(false);
 		BlockLayer.Show("BlockLayer2");
 		tool.transform.DOMove(tool.currentCollider.transform.position - tool.drager.triggerPos.transform.position, 0.2f).SetRelative().OnComplete(()=>{
@@ -65,8 +63,6 @@ public class MakePotatoPopupController : BasePopUp
 	}
 
 	public void OnToolAgotatorHover(CollisionTriggerTool tool){
-		var sourcePoint = tool.currentCollider.transform;
-
 		tool.SetDragEnable(false);
 		BlockLayer.Show("BlockLayer2");
 		tool.transform.DOMove(tool.currentCollider.transform.position - tool.drager.triggerPos.transform.position, 0.2f).SetRelative().OnComplete(()=>{
@@ -90,7 +86,6 @@ public class MakePotatoPopupController : BasePopUp
 			OnFinished();
 		}else{
 			var tool = tools[0];
-			var pos = tool.anchoredPosition;
 			// Start the tool 300 to the right, then slide it -300 so it arrives at its authored
 			// anchored position.
 			tool.anchoredPosition = tool.anchoredPosition + new Vector2(300,0);

@@ -105,7 +105,6 @@ namespace Level2
                 if (callBack != null)
                     callBack();
             });
-            ;
         }
 
         private void ShowMainArmature()
@@ -121,7 +120,6 @@ namespace Level2
 
             BlockLayer.Show("BlockLayer2");
             Vector3 offset = tool.currentCollider.transform.position - tool.drager.triggerPos.transform.position;
-            Vector3 offsetPos = currentTarget.position;
             tool.transform.DOScale(Vector3.one * 1.5f, 0.5f);
             // The tool moves by the offset between the collider and its drag trigger point, so the
             // trigger point lands on the target. It is hidden by zero scale rather than
@@ -185,7 +183,6 @@ namespace Level2
 
             BlockLayer.Show("BlockLayer2");
             Vector3 offset = tool.currentCollider.transform.position - tool.drager.triggerPos.transform.position;
-            Vector3 offsetPos = currentTarget.position;
             tool.transform.DOScale(Vector3.one * 1.5f, 0.5f);
             tool.transform.DOMove((Vector2)offset + new Vector2(0f, 0.2f), 0.7f).SetRelative().OnComplete(() =>
             {
@@ -292,7 +289,6 @@ namespace Level2
 
             BlockLayer.Show("BlockLayer2");
             Vector3 offset = tool.currentCollider.transform.position - tool.drager.triggerPos.transform.position;
-            Vector3 offsetPos = currentTarget.position;
             tool.transform.DORotate(new Vector3(0, 0, -27f), 0.7f);
             tool.transform.DOScale(Vector3.one * 0.7f, 0.7f);
             tool.transform.DOMove((Vector2)offset + new Vector2(-0.38f, 0.63f), 0.7f).SetRelative().OnComplete(() =>
@@ -312,7 +308,6 @@ namespace Level2
         public void OnTool5Hover(CollisionTriggerTool tool)
         {
             Transform currentTarget = tool.currentCollider.transform;
-            Vector3 offsetPos = currentTarget.position;
             currentTarget.Find("Arrow").gameObject.SetActive(false);
             tool.SetDragEnable(false);
 

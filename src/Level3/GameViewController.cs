@@ -104,8 +104,7 @@ namespace Level3
 		#region tool show
 		void SetSortingLayer (Transform p, string layerName)
 		{
-			var tArr = p.GetComponentsInChildren<SpriteRenderer>();
-			foreach (SpriteRenderer r in tArr)
+			foreach (SpriteRenderer r in p.GetComponentsInChildren<SpriteRenderer>())
 			{
 				r.sortingLayerName = layerName;
 			}
@@ -323,7 +322,6 @@ namespace Level3
 			BlockLayer.Show("BlockLayer2");
 
 			Vector3 vOffset = tool.currentCollider.transform.position - tool.drager.triggerPos.transform.position;
-			Vector3 currentTargetPos = currentTarget.position;
 
 			tool.transform.DORotate(new Vector3(0, 0, -75), 0.7f);
 			tool.transform.DOScale(Vector3.one * 0.5f, 0.7f);
@@ -348,7 +346,6 @@ namespace Level3
 		public void OnTool6Hover (CollisionTriggerTool tool)
 		{
 			Transform currentTarget = tool.currentCollider.transform;
-			Vector3 currentTargetPos = currentTarget.position;
 			currentTarget.Find("Arrow").gameObject.SetActive(false);
 			tool.SetDragEnable(false);
 			BlockLayer.Show("BlockLayer2");
@@ -432,8 +429,6 @@ namespace Level3
 
 		public void OnToolHoverBloodBag (CollisionTriggerTool tool)
 		{
-			var currentTarget = tool.currentCollider.transform;
-			Vector3 currentTargetPos = currentTarget.position;
 			tool.SetDragEnable(false);
 
 			RectTransform rtTool = tool.GetComponent<RectTransform>();
@@ -539,9 +534,6 @@ namespace Level3
 
 		public void OnToolHoverMicroscope(CollisionTriggerTool tool)
 		{
-
-			var currentTarget = tool.currentCollider.transform;
-			Vector3 currentTargetPos = currentTarget.position;
 			tool.SetDragEnable(false);
 			BlockLayer.Show("BlockLayer2");
 

@@ -41,8 +41,8 @@ public class FoldDiaperPopupController : BasePopUp
 		// Each tappable slot has a partner named with "_s" under "slots/"; tapping hides the slot
 		// and shows display 0 of the partner.
 		var name = touch.transform.parent.name + "_s";
-		var slots = _diaperArmature.transform.Find("slots/"+ name).GetComponent<Slot>();
-		slots.displayIndex = 0;
+		var partnerSlot = _diaperArmature.transform.Find("slots/"+ name).GetComponent<Slot>();
+		partnerSlot.displayIndex = 0;
 		_diaperTouchList.Remove(touch);
 		Destroy(touch);
 		handClickTip.gameObject.SetActive(false);

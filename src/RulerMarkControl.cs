@@ -14,7 +14,7 @@ public class RulerMarkControl : MonoBehaviour
 	public float finishPosY;
 
 	public float maxCheckError = 0.2f;
-	private bool isOnCheckBanlance;
+	private bool isOnCheckBalance;
 
 	public event Action OnFinished;
 	[HideInInspector]
@@ -51,7 +51,7 @@ public class RulerMarkControl : MonoBehaviour
 		if(ent.pressObject.name != this.name){
 			return;
 		}
-		if(isOnCheckBanlance){
+		if(isOnCheckBalance){
 			return;
 		}
 		Level4.LevelPageManager.Instance.uiController.HideHandTip();
@@ -64,12 +64,12 @@ public class RulerMarkControl : MonoBehaviour
 		if(ent.pressObject.name != this.name){
 			return;
 		}
-		if(isOnCheckBanlance){
+		if(isOnCheckBalance){
 			return;
 		}
 		// Set before checking so no further down/move/up events are handled; it is cleared again
 		// only on a miss.
-		isOnCheckBanlance = true;
+		isOnCheckBalance = true;
 		CheckIfFinished();
 	}
 
@@ -81,16 +81,16 @@ public class RulerMarkControl : MonoBehaviour
 		if(ent.pressObject.name != this.name){
 			return;
 		}
-		if(isOnCheckBanlance){
+		if(isOnCheckBalance){
 			return;
 		}
-		float deltaY = ent.detal.y + transform.localPosition.y;
+		float deltaY = ent.delta.y + transform.localPosition.y;
 		// Moves that would leave the range [minPosY, maxPosY] are dropped whole, not clamped.
 		if(deltaY > maxPosY || deltaY < minPosY){
 			return;
 		}
 
-		transform.DOLocalMoveY(ent.detal.y, Time.deltaTime).SetRelative();
+		transform.DOLocalMoveY(ent.delta.y, Time.deltaTime).SetRelative();
 		
 		
 	}
@@ -103,7 +103,7 @@ public class RulerMarkControl : MonoBehaviour
 				OnFinished();
 			}
 		}else{
-			isOnCheckBanlance = false;
+			isOnCheckBalance = false;
 		}
 	}
 

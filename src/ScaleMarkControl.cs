@@ -13,7 +13,7 @@ public class ScaleMarkControl : MonoBehaviour
 	public float minPosX;
 	public float finishPosX;
 
-	private bool isOnCheckBanlance;
+	private bool isOnCheckBalance;
 	private float baseAngle;
 
 	public event Action OnFinished;
@@ -52,7 +52,7 @@ public class ScaleMarkControl : MonoBehaviour
 		if(ent.pressObject.name != this.name){
 			return;
 		}
-		if(isOnCheckBanlance){
+		if(isOnCheckBalance){
 			return;
 		}
 		Level4.LevelPageManager.Instance.uiController.HideHandTip();
@@ -65,11 +65,11 @@ public class ScaleMarkControl : MonoBehaviour
 		if(ent.pressObject.name != this.name){
 			return;
 		}
-		if(isOnCheckBanlance){
+		if(isOnCheckBalance){
 			return;
 		}
 		// Input locked until the tilt tween ends; CheckIfFinished unlocks on a miss.
-		isOnCheckBanlance = true;
+		isOnCheckBalance = true;
 		CheckIfFinished();
 	}
 
@@ -81,14 +81,14 @@ public class ScaleMarkControl : MonoBehaviour
 		if(ent.pressObject.name != this.name){
 			return;
 		}
-		if(isOnCheckBanlance){
+		if(isOnCheckBalance){
 			return;
 		}
-		float deltaX = ent.detal.x + transform.localPosition.x;
+		float deltaX = ent.delta.x + transform.localPosition.x;
 		if(deltaX > maxPosX || deltaX < minPosX){
 			return;
 		}
-		transform.DOLocalMoveX(ent.detal.x, Time.deltaTime).SetRelative();
+		transform.DOLocalMoveX(ent.delta.x, Time.deltaTime).SetRelative();
 		
 	}
 
@@ -96,12 +96,12 @@ public class ScaleMarkControl : MonoBehaviour
 	{
 		float angleMax = 79.38f;
 		float length = maxPosX -minPosX;
-		bool _isFinished = false;
+		bool isFinished = false;
 		float posX = 0;
 		// A hit snaps the angle to finishPosX so the beam settles at the same tilt every time.
 		if(Mathf.Abs(transform.localPosition.x - finishPosX) < 0.2f){
 			posX = finishPosX;
-			_isFinished = true;
+			isFinished = true;
 		}else{
 			posX = transform.localPosition.x;
 		}
@@ -110,13 +110,13 @@ public class ScaleMarkControl : MonoBehaviour
 		float deltaAngle = angleMax*(1-(posX - minPosX)/length);
 		Debug.Log("deltaAngle: " + deltaAngle);
 		transform.parent.DOLocalRotate(new Vector3(0,0,deltaAngle + baseAngle), 0.5f).SetEase(Ease.OutQuad).OnComplete(()=>{
-			if(_isFinished){
+			if(isFinished){
 			StopWork();
 			if(OnFinished != null){
 				OnFinished();
 			}
 		}else{
-			isOnCheckBanlance = false;
+			isOnCheckBalance = false;
 		}
 		});
 		

@@ -6,7 +6,7 @@ public class SpriteLayerInputManager : MonoBehaviour
 	public class TouchEvent
 	{
 		public GameObject pressObject;
-		public Vector3 detal;
+		public Vector3 delta;
 	}
 
 	public static SpriteLayerInputManager Instance;
@@ -31,7 +31,7 @@ public class SpriteLayerInputManager : MonoBehaviour
 		}
 		else if (_touch != null && Input.GetMouseButton(0))
 		{
-			_touch.detal = position - _lastPosition;
+			_touch.delta = position - _lastPosition;
 			_lastPosition = position;
 			if (OnTouchMove != null) OnTouchMove(_touch);
 		}

@@ -193,7 +193,7 @@ namespace Level2
                 BlockLayer.Remove(0);
                 // The pulse needs four separate taps. The counter lives in this closure, so each
                 // hover builds its own count.
-                int _touchCount = 0;
+                int touchCount = 0;
                 touch.onClick.AddListener(() =>
                 {
                     LevelPageManager.Instance.uiController.HideHandClickTip();
@@ -202,15 +202,15 @@ namespace Level2
                     if (!touch.enabled)
                         return;
 
-                    _touchCount++;
+                    touchCount++;
                     touch.enabled = false;
                     AudioManager.Instance.PlaySoundEffect("pulse");
 
                     // Progress goes in quarters: taps 1 to 4 send 0.25, 0.5, 0.75 and 1.
-                    Messenger.DispatchEvent("event_set_progress_indicator_progress", tool.name, _touchCount / 4f);
+                    Messenger.DispatchEvent("event_set_progress_indicator_progress", tool.name, touchCount / 4f);
                     // Only the fourth tap plays the pulse animation and the blood reveal. Earlier
                     // taps just re-enable the touch after a short delay.
-                    if (_touchCount == 4)
+                    if (touchCount == 4)
                     {
                         arm.PlayAnimationByIndex(1, () =>
                         {
@@ -245,15 +245,15 @@ namespace Level2
         {
             Transform currentTarget = tool.currentCollider.transform;
             currentTarget.Find("Arrow").gameObject.SetActive(false);
-            SpriteRenderer _swapTarget = currentTarget.GetComponent<SpriteRenderer>();
-            Color color = _swapTarget.color;
+            SpriteRenderer swapTarget = currentTarget.GetComponent<SpriteRenderer>();
+            Color color = swapTarget.color;
             // Each hover call adds 0.01 alpha, so the wipe target fades in over repeated drag
             // frames. Starting from 0, the threshold below is passed after about 98 calls, and the
             // progress sent equals the alpha.
             color.a += 0.01f;
             float progress = color.a / 1f;
             Messenger.DispatchEvent("event_set_progress_indicator_progress", tool.name, progress);
-            this._swapTarget = _swapTarget;
+            _swapTarget = swapTarget;
 
             // A 0.98 threshold guards against float accumulation never reaching exactly 1. Alpha
             // is then snapped to 1 and the tool is sent home once.
@@ -277,7 +277,7 @@ namespace Level2
                 AudioManager.Instance.PlaySoundEffect("UI/shiny");
             }
 
-            _swapTarget.color = color;
+            swapTarget.color = color;
         }
 
         public void OnTool4Hover(CollisionTriggerTool tool)
@@ -489,8 +489,8 @@ namespace Level2
         {
             Transform currentTarget = tool.currentCollider.transform;
             currentTarget.Find("Arrow").gameObject.SetActive(false);
-            SpriteRenderer _swapTarget = currentTarget.GetComponent<SpriteRenderer>();
-            Color color = _swapTarget.color;
+            SpriteRenderer swapTarget = currentTarget.GetComponent<SpriteRenderer>();
+            Color color = swapTarget.color;
             // Same incremental fade as the wipe step. About 98 hover frames take alpha from 0 to
             // the 0.98 threshold, and progress follows alpha.
             color.a += 0.01f;
@@ -514,7 +514,7 @@ namespace Level2
                 AudioManager.Instance.PlaySoundEffect("UI/shiny");
             }
 
-            _swapTarget.color = color;
+            swapTarget.color = color;
         }
 
         public void OnTool8Hover(CollisionTriggerTool tool)

@@ -240,21 +240,21 @@ namespace Level3
 						var touch = arm.GetComponent<SpriteTouch>();
 						BlockLayer.Remove();
 
-						int _touchCount = 0;
+						int touchCount = 0;
 						touch.onClick.AddListener(() => {
 							if (!touch.enabled)
 							{
 								return;
 							}
-							_touchCount += 1;
+							touchCount += 1;
 							touch.enabled = false;
 							LevelPageManager.Instance.uiController.HideHandClickTip();
 							AudioManager.Instance.PlaySoundEffect ("bandage");
 
-							Messenger.DispatchEvent ("event_set_progress_indicator_progress", tool.name, _touchCount / 4f);
+							Messenger.DispatchEvent ("event_set_progress_indicator_progress", tool.name, touchCount / 4f);
 							// The check is == 4 rather than >= 4 because touch stays disabled
 							// after the fourth tap, so the count cannot go past 4.
-							if (_touchCount == 4)
+							if (touchCount == 4)
 							{
 									arm.PlayAnimationByIndex(1, () => {
 										LevelPageManager.Instance.quanpingsmallParticle.transform.position = currentTargetPos;
@@ -561,10 +561,10 @@ namespace Level3
 		void SetToolDone (GameObject t)
 		{
 			LevelPageManager.Instance.PlayRandomSoundImmediately();
-			var ttool = t.GetComponent<CollisionTriggerTool>();
-			if (ttool)
+			var toolTrigger = t.GetComponent<CollisionTriggerTool>();
+			if (toolTrigger)
 			{
-				ttool.SetDragEnable(false);
+				toolTrigger.SetDragEnable(false);
 			}
 
 			var img = t.GetComponent<Image>();

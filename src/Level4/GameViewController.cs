@@ -395,14 +395,14 @@ namespace Level4
 
             // Children are gathered first and then destroyed, because destroying while iterating
             // over childCount would shift indices and skip children.
-            List<GameObject> stickerialBin = new List<GameObject>();
+            List<GameObject> stickerBin = new List<GameObject>();
             for (int i = 0; i < roleStickerContainer.childCount; i++)
             {
-                stickerialBin.Add(roleStickerContainer.GetChild(i).gameObject);
+                stickerBin.Add(roleStickerContainer.GetChild(i).gameObject);
             }
-            for (int i = 0; i < stickerialBin.Count; i++)
+            for (int i = 0; i < stickerBin.Count; i++)
             {
-                DestroyImmediate(stickerialBin[i]);
+                DestroyImmediate(stickerBin[i]);
             }
 
             Transform stickerContainer = controller.stickerContainer;

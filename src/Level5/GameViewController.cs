@@ -312,11 +312,11 @@ namespace Level5
             Color color = slot.color;
             color.a -= 0.005f;
             //use event to update the progress
-            float progice = 1 - (color.a - 0.3f) / 0.7f;
+            float progress = 1 - (color.a - 0.3f) / 0.7f;
             // The indicator key is tool name plus target name, so each target on one tool gets its
             // own indicator.
             Messenger.DispatchEvent("event_show_progress_indicator", tool.name + hoverTarget.name);
-            Messenger.DispatchEvent("event_set_progress_indicator_progress", tool.name + hoverTarget.name, progice);
+            Messenger.DispatchEvent("event_set_progress_indicator_progress", tool.name + hoverTarget.name, progress);
             if(color.a <= 0.3f)
             {
                 color.a = 0f;

@@ -200,7 +200,7 @@ namespace Level5
             //set tool not drag able
             tool.SetDragEnable(false);
             //turn the bottle befor apply the shower gel soap
-            tool.transform.DORotate(new Vector3(0, 0, 0), 0.5f).SetRelative();
+            tool.transform.DORotate(Vector3.zero, 0.5f).SetRelative();
             //move bottle to target position
             tool.transform.DOMove(tool.currentCollider.transform.position - tool.drager.triggerPos.transform.position, 0.2f).SetRelative().OnComplete(()=>
             {
